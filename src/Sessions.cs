@@ -815,7 +815,7 @@ namespace torneTec.Veos.Common.Components.PersistenceManagerFacade
       fileWatcher.Path = parentFileDir;
 
       // Watch for changes in specific file.
-      fileWatcher.NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.Size | NotifyFilters.LastWrite | NotifyFilters.LastAccess;
+      fileWatcher.NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.Size | NotifyFilters.LastWrite;
       // Only events for the exact file name pass the filter.
       fileWatcher.Filter = fileInfo.Name;
 

@@ -107,6 +107,20 @@ namespace torneTec.Veos.Common.Components.PersistenceManagerFacade.Tests
     }
 
     [Fact]
+    public void UpdateThroughAVpuWorksAfterAReadOfTheFile()
+    {
+      using (ISession session = PersistenceManagerFacade.Default.OpenApplicationFile(file))
+      {
+        IVpu vpu = session.SimulationSystem.Vpus.First();
+        session.GetFileConsistencyHash();
+
+        Assert.True(session.UpdateVpuRuntimeConfiguration(vpu, 4, 10, 12));
+      }
+
+      Assert.Contains("ComPort=\"Serial4\" Offset=\"10\" Drift=\"12\"", File.ReadAllText(file));
+    }
+
+    [Fact]
     public void UpdateRefusesAnUnknownIdAndAPortWithoutMember()
     {
       string before = File.ReadAllText(file);
