@@ -14,8 +14,8 @@ namespace torneTec.Veos.Common.Components.PersistenceManagerFacade
     /// <param name="message">The message.</param>
     public EventArgsExtension(string message)
     {
-      // The message is stored as given. Sessions pass texts such as "File Modified" or "File: ...
-      // deleted".
+      // The message is stored as given. Sessions pass texts such as "File: ... modified" or
+      // "File: ... deleted".
       Message = message;
     }
 

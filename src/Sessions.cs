@@ -426,12 +426,15 @@ namespace torneTec.Veos.Common.Components.PersistenceManagerFacade
           ReloadApplicationFileIfNecessary();
 
           bool hasChanged = false;
-          // Each element is passed on unchecked. Any non-empty array counts as a change and
-          // triggers a save, even if none of the elements belonged to this system.
+          // Elements that this system does not hold are skipped. The file is rewritten only if at
+          // least one element was removed.
           foreach (IVpu toBeDeleted in vpu)
           {
-            SimulationSystem.RemoveVpu(toBeDeleted);
-            hasChanged = true;
+            if (SimulationSystem.Vpus.Contains(toBeDeleted))
+            {
+              SimulationSystem.RemoveVpu(toBeDeleted);
+              hasChanged = true;
+            }
           }
 
           if (hasChanged)
@@ -784,9 +787,7 @@ namespace torneTec.Veos.Common.Components.PersistenceManagerFacade
         {
           try
           {
-            // The event always carries the fixed text "File Modified"; the message parameter is
-            // not passed to handlers.
-            onFileModify(this, new EventArgsExtension("File Modified"));
+            onFileModify(this, new EventArgsExtension(message));
           }
           catch (Exception ex)
           {

@@ -136,8 +136,13 @@ namespace torneTec.Veos.Common.Components.PersistenceManagerFacade.Tests
     [Fact]
     public void RemoveVpuByIdAndByVpu()
     {
+      using (ISession other = PersistenceManagerFacade.Default.OpenApplicationFile(file))
       using (ISession session = PersistenceManagerFacade.Default.OpenApplicationFile(file))
       {
+        string before = File.ReadAllText(file);
+        Assert.False(session.RemoveVpu(other.SimulationSystem.Vpus.First()));
+        Assert.Equal(before, File.ReadAllText(file));
+
         Assert.True(session.RemoveVpu(FirstId));
         Assert.True(session.RemoveVpu(session.SimulationSystem.Vpus.Single()));
       }
@@ -175,7 +180,7 @@ namespace torneTec.Veos.Common.Components.PersistenceManagerFacade.Tests
         session.OnFileDeleted += (sender, e) => deleted.TrySetResult(((EventArgsExtension)e).Message);
 
         WriteApplication(Vpu(FirstId, "Renamed", "Serial1", "0"));
-        await modified.Task.WaitAsync(EventTimeout);
+        Assert.Contains(file, await modified.Task.WaitAsync(EventTimeout));
         session.RefreshSimulationSystem();
         Assert.Equal("Renamed", session.SimulationSystem.Vpus.Single().Name);
 
