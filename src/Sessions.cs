@@ -628,10 +628,6 @@ namespace torneTec.Veos.Common.Components.PersistenceManagerFacade
           return false;
         }
 
-        // update offset and drift properties.
-        vpu.Configuration.Drift = timerDrift;
-        vpu.Configuration.Offset = timerOffset;
-
         // update serial communication port
         SerialPortEnum serialCommPort = SerialPortEnum.Serial1;
         // The port is derived from the name of Serial1 by replacing the "1" with the given id. For
@@ -641,6 +637,9 @@ namespace torneTec.Veos.Common.Components.PersistenceManagerFacade
         newPortName = newPortName.Replace("1", Convert.ToString(serialCommunicationPortId));
         if (Enum.TryParse(newPortName, out serialCommPort))
         {
+          // update offset and drift properties only with an accepted port.
+          vpu.Configuration.Drift = timerDrift;
+          vpu.Configuration.Offset = timerOffset;
           vpu.Configuration.ComPort = serialCommPort;
         }
         else

@@ -128,9 +128,11 @@ namespace torneTec.Veos.Common.Components.PersistenceManagerFacade.Tests
       {
         Assert.False(session.UpdateVpuRuntimeConfiguration(Guid.NewGuid(), 1, 10, 12));
         Assert.False(session.UpdateVpuRuntimeConfiguration(FirstId, 5, 10, 12));
+        Assert.Equal(before, File.ReadAllText(file));
+        Assert.True(session.UpdateVpuRuntimeConfiguration(SecondId, 2, 0, 0));
       }
 
-      Assert.Equal(before, File.ReadAllText(file));
+      Assert.Contains("ComPort=\"Serial1\" Offset=\"0.5\" Drift=\"0.5\"", File.ReadAllText(file));
     }
 
     [Fact]
