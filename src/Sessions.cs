@@ -76,7 +76,7 @@ namespace torneTec.Veos.Common.Components.PersistenceManagerFacade
     /// <summary>
     ///   <para>whether the file has to be reloaded.</para>
     /// </summary>
-    private bool isAsynchronous = true;
+    private bool isReloadNecessary = true;
 
     /// <summary>
     ///   Initializes a new instance of the <see cref="Sessions" /> class with a specified file by path name for the
@@ -118,7 +118,7 @@ namespace torneTec.Veos.Common.Components.PersistenceManagerFacade
         // refresh session
         FilePath = file;
         persistenceManager = persistenceManagerInstance;
-        // isAsynchronous starts true, so the first call always attempts a load. If the file does
+        // isReloadNecessary starts true, so the first call always attempts a load. If the file does
         // not exist, the load is skipped silently and SimulationSystem stays null.
         ReloadApplicationFileIfNecessary();
         // The watchers are created only after loading. A path with no parent directory, or whose
@@ -271,7 +271,7 @@ namespace torneTec.Veos.Common.Components.PersistenceManagerFacade
     /// <value>
     /// <c>true</c> if the file has to be reloaded; otherwise, <c>false</c> .
     /// </value>
-    protected bool IsAsynchronous
+    protected bool IsReloadNecessary
     {
       get
       {
@@ -291,7 +291,7 @@ namespace torneTec.Veos.Common.Components.PersistenceManagerFacade
 
           // Besides the watcher flag, a last-write time newer than the one recorded at load time
           // forces a reload, which catches edits the watchers missed.
-          return isAsynchronous || (File.GetLastWriteTimeUtc(FilePath) > updateTimeStamp);
+          return isReloadNecessary || (File.GetLastWriteTimeUtc(FilePath) > updateTimeStamp);
         }
       }
     }
@@ -662,7 +662,7 @@ namespace torneTec.Veos.Common.Components.PersistenceManagerFacade
       lock (SynchronizationRoot)
       {
         // Skips the load entirely while the loaded state is known to match the file on disk.
-        if (!IsAsynchronous)
+        if (!IsReloadNecessary)
         {
           return;
         }
@@ -695,8 +695,8 @@ namespace torneTec.Veos.Common.Components.PersistenceManagerFacade
         }
 
         // no need to reload again unless file has been externally modified...
-        isAsynchronous = false;
-        // Recording the file time after a load lets IsAsynchronous detect later external writes.
+        isReloadNecessary = false;
+        // Recording the file time after a load lets IsReloadNecessary detect later external writes.
         updateTimeStamp = File.GetLastWriteTimeUtc(FilePath);
       }
     }
@@ -892,7 +892,7 @@ namespace torneTec.Veos.Common.Components.PersistenceManagerFacade
 
         // The change is reported first and then marked for reload, so the next session call
         // reloads the file.
-        isAsynchronous = true;
+        isReloadNecessary = true;
       }
     }
 
@@ -947,7 +947,7 @@ namespace torneTec.Veos.Common.Components.PersistenceManagerFacade
         // When a replacement appears within the timeout, a report is still made if the file state
         // differs from what was loaded. Whether the path exists now decides between a deletion and
         // a modification report.
-        if (changed.TimedOut || IsAsynchronous)
+        if (changed.TimedOut || IsReloadNecessary)
         {
           if (!File.Exists(e.FullPath))
           {
@@ -959,7 +959,7 @@ namespace torneTec.Veos.Common.Components.PersistenceManagerFacade
           }
         }
 
-        isAsynchronous = true;
+        isReloadNecessary = true;
       }
     }
 
@@ -979,7 +979,7 @@ namespace torneTec.Veos.Common.Components.PersistenceManagerFacade
         // a rename is reported as deletion, e.g. on deletion or re-creation of a temp file
         DoOnFileDeleted(string.Format("File: {0} renamed to {1}", e.OldFullPath, e.FullPath));
 
-        isAsynchronous = true;
+        isReloadNecessary = true;
       }
     }
 
