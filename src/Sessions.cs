@@ -378,7 +378,7 @@ namespace torneTec.Veos.Common.Components.PersistenceManagerFacade
           // empty array returns false without saving.
           foreach (Guid id in vpuId)
           {
-            IVpu vpu = SimulationSystem.Vpus.FirstOrDefault(xx => xx.Id == id);
+            IVpu vpu = SimulationSystem.Vpus.FirstOrDefault(candidate => candidate.Id == id);
             if (vpu != null)
             {
               SimulationSystem.RemoveVpu(vpu);
@@ -807,7 +807,7 @@ namespace torneTec.Veos.Common.Components.PersistenceManagerFacade
       // The file watcher observes the file's own directory, and the directory watcher observes the
       // grandparent directory, so a deletion or rename of the containing folder is also seen.
       string parentFileDir = Directory.GetParent(path).FullName;
-      string parentDirInfo = Directory.GetParent(parentFileDir).FullName;
+      string grandparentDir = Directory.GetParent(parentFileDir).FullName;
 
       fileWatcher = new FileSystemWatcher();
 
@@ -828,7 +828,7 @@ namespace torneTec.Veos.Common.Components.PersistenceManagerFacade
       dirWatcher = new FileSystemWatcher();
 
       // Get  directory informations.
-      dirWatcher.Path = parentDirInfo;
+      dirWatcher.Path = grandparentDir;
 
       // Watch for changes of the containing directory.
       dirWatcher.NotifyFilter = NotifyFilters.DirectoryName;
